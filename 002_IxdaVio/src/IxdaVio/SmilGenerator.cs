@@ -5,6 +5,7 @@ using System.IO;
 using System.Security;
 using AxWMPLib;
 using Microsoft.Win32;
+using DaisyGenerator;
 
 
 namespace IxdaVio
