@@ -1,6 +1,7 @@
 extern alias ixdavio;
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -148,5 +149,59 @@ public class IxdaVioTests
 
         Assert.Equal(new[] { "smil_1.wav" }, file_names(dir));
         Assert.Equal(one.Skip(44).Concat(two.Skip(44)), File.ReadAllBytes(dir + "smil_1.wav").Skip(44));
+    }
+
+    // Runs IxdaVio.exe on the test book with settings of its own; returns its standard error.
+    private static string run_IxdaVio(string dir, int val_options, int end_message, string argument)
+    {
+        string key = dir + "/registry/LocalMachine/software/mibebex-gmbh/ixmenia32";
+        Directory.CreateDirectory(key);
+        File.WriteAllText(key + "/values.xml", "<values><value name=\"ValOptions\" type=\"int\">" + val_options
+            + "</value><value name=\"EndMessage\" type=\"int\">" + end_message + "</value></values>");
+        File.WriteAllText(dir + "/buch.xml", book);
+        ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxdaVio.exe") + "\" \"" + argument + dir + "/buch.xml\"");
+        info.UseShellExecute = false;
+        info.RedirectStandardError = true;
+        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = dir + "/registry";
+        Process process = Process.Start(info);
+        bool ended = process.WaitForExit(120000);
+        if (!ended)
+        {
+            process.Kill();
+        }
+        string error = process.StandardError.ReadToEnd();
+        Assert.True(ended);
+        Assert.True(process.ExitCode == 0, error);
+        return error;
+    }
+
+    [Fact]
+    public void ValOptions_bit_11_turns_the_smil_audio_into_mp3()
+    {
+        string dir = temp_dir();
+        run_IxdaVio(dir, 0x800, 1, "a,b,");
+        Assert.Equal(new[] { "master.smil", "mathml2.dtd", "ncc.html", "smil_1.mp3", "smil_1.smil", "smil_2.mp3", "smil_2.smil" }, file_names(dir + "/buch"));
+        string smil = File.ReadAllText(dir + "/buch/smil_2.smil");
+        Assert.Equal(2, Regex.Matches(smil, "<audio src=\"smil_2.mp3\"").Count);
+        Assert.DoesNotContain(".wav", smil);
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void EndMessage_2_beeps_after_the_conversion()
+    {
+        string dir = temp_dir();
+        Assert.Contains("\aBeep 400 Hz, 300 ms", run_IxdaVio(dir, 0, 2, "a,b,"));
+        Assert.True(File.Exists(dir + "/buch/master.smil"));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void Window_mode_ends_by_itself_with_the_book_written()
+    {
+        string dir = temp_dir();
+        run_IxdaVio(dir, 0, 1, "a,");
+        Assert.True(File.Exists(dir + "/buch/master.smil"));
+        Directory.Delete(dir, true);
     }
 }
