@@ -93,7 +93,6 @@ public class IxdaVioTests
             "meta_attr 0  name=dc:Title", "meta_attr 0  content=T",
             "tags 3  =", "n_smil_phrase 0  =", "n_text 0 Kopf fett =",
             "n_smil_phrase 0  =", "n_text 0 Eins zwei drei =",
-            "n_smil_phrase 0  =",
             "n_smil_phrase 0  =", "n_text 0 Punkt =" },
             events.Cast<DaisyEvent>().Select(e => e.type + " " + e.h_num + " " + e.text + " " + e.attr_name + "=" + e.attr_value));
         Directory.Delete(dir, true);

@@ -25,8 +25,9 @@ namespace IxdaVio
         #region Methoden
         /// <summary>
         /// Each meta with name and content gives two meta_attr events (name, then content). Each
-        /// heading h1-h6 gives tags with its level, n_smil_phrase and n_text; each p or li after the
-        /// first heading gives n_smil_phrase and n_text. Inline markup is joined into the text.
+        /// heading h1-h6 gives tags with its level, n_smil_phrase and, if it holds text, n_text; each
+        /// p or li after the first heading that holds text gives n_smil_phrase and n_text, one
+        /// without text gives nothing. Inline markup is joined into the text.
         /// </summary>
         /// <param name="sax_events">Ereignisse des SaxParser</param>
         /// <returns>Ereignisse für die Generatoren</returns>
@@ -83,7 +84,6 @@ namespace IxdaVio
                     // SmilGenerator has no smil open before the first heading.
                     else if ((name == "p" || name == "li") && heading_found)
                     {
-                        daisyEvents.Add(new DaisyEvent { type = DaisyEvent.Event_Types.n_smil_phrase });
                         block_depth = depth;
                     }
                 }
@@ -98,6 +98,11 @@ namespace IxdaVio
                         text = Regex.Replace(text, @"\s+", " ").Trim();
                         if (text != "")
                         {
+                            // A p or li gets its phrase only once it is known to hold text.
+                            if (!Regex.IsMatch(d_event.text.ToLower(), "^h[1-6]$"))
+                            {
+                                daisyEvents.Add(new DaisyEvent { type = DaisyEvent.Event_Types.n_smil_phrase });
+                            }
                             daisyEvents.Add(new DaisyEvent { type = DaisyEvent.Event_Types.n_text, text = text });
                         }
                         text = "";
