@@ -30,18 +30,20 @@ public class DaisyGeneratorTests
         Directory.CreateDirectory(dir + "/other");
         double[] wav = { make_mp3(dir + "/src/a.mp3", "Das erste Kapitel."), make_mp3(dir + "/other/b.mp3", "Zwei."), make_mp3(dir + "/other/c.mp3", "Der dritte Teil ist länger als die anderen.") };
         string other = dir.Replace('/', '\\') + "\\other\\";
-        File.WriteAllLines(dir + "/list.txt", new[] { dir + "/src/", "Buch", "Mein Buch", "1", "Kapitel eins", ".\\a.mp3", "2", "$not title$", other + "b.mp3", "3", "$MP3 - File$", other + "c.mp3" });
+        File.WriteAllLines(dir + "/list.txt", new[] { dir + "/src/", "Buch", "Mein & Buch", "1", "Kapitel <eins> & \"zwei\"", ".\\a.mp3", "2", "$not title$", other + "b.mp3", "3", "$MP3 - File$", other + "c.mp3" });
 
+        // Run from another folder: a ".\\" entry is still read and deleted in the source folder.
         typeof(Time).Assembly.EntryPoint.Invoke(null, new object[] { new[] { dir + "/list.txt" } });
 
         string book = dir + "/src/Buch/";
         string[] copies = Array.ConvertAll(Directory.GetFiles(book, "*.mp3"), Path.GetFileName);
         Array.Sort(copies);
         Assert.Equal(new[] { "a.mp3", "b.mp3", "c.mp3" }, copies);
+        Assert.False(File.Exists(dir + "/src/a.mp3"));
         Assert.False(File.Exists(dir + "/other/b.mp3"));
         Assert.True(File.Exists(dir + "/other/c.mp3"));
         double elapsed = 0;
-        string[] titles = { "Kapitel eins", "b.mp3", "$MP3 - File$" };
+        string[] titles = { "Kapitel &lt;eins&gt; &amp; &quot;zwei&quot;", "b.mp3", "$MP3 - File$" };
         for (int i = 0; i < 3; i++)
         {
             string smil = File.ReadAllText(book + "smil_" + i + ".smil");
@@ -55,14 +57,22 @@ public class DaisyGeneratorTests
             elapsed += dur;
         }
         string ncc = File.ReadAllText(book + "ncc.html");
-        Assert.Contains("<h1 class=\"title\" id=\"ncc_id_0\"><a href=\"smil_0.smil#smil_id_0\">Kapitel eins</a></h1>", ncc);
+        Assert.Contains("<h1 class=\"title\" id=\"ncc_id_0\"><a href=\"smil_0.smil#smil_id_0\">" + titles[0] + "</a></h1>", ncc);
+        Assert.Contains("<meta name=\"dc:title\" content=\"Mein &amp; Buch\"/>", ncc);
         Assert.Contains("<h2 id=\"ncc_id_1\"><a href=\"smil_1.smil#smil_id_1\">b.mp3</a></h2>", ncc);
         Assert.Contains("<h3 id=\"ncc_id_2\"><a href=\"smil_2.smil#smil_id_2\">c.mp3</a></h3>", ncc);
         Assert.Contains("ncc:totalTime\" content=\"" + TimeSpan.FromSeconds((int)elapsed).ToString() + "\"", ncc);
         string master = File.ReadAllText(book + "master.smil");
-        Assert.Contains("<ref title=\"Kapitel eins\" src=\"smil_0.smil\" id=\"master_0\"/>", master);
+        Assert.Contains("<ref title=\"" + titles[0] + "\" src=\"smil_0.smil\" id=\"master_0\"/>", master);
         Assert.Contains("<ref title=\"b.mp3\" src=\"smil_1.smil\" id=\"master_1\"/>", master);
         Assert.Contains("<ref title=\"$MP3 - File$\" src=\"smil_2.smil\" id=\"master_2\"/>", master);
+
+        // A book of one track has that track's heading alone, as the title.
+        File.WriteAllLines(dir + "/one.txt", new[] { dir + "/other/", "Eins", "Ein Buch", "1", "Nur eins", other + "c.mp3" });
+        typeof(Time).Assembly.EntryPoint.Invoke(null, new object[] { new[] { dir + "/one.txt" } });
+        string one = File.ReadAllText(dir + "/other/Eins/ncc.html");
+        Assert.Single(Regex.Matches(one, "<h[1-6] "));
+        Assert.Contains("<h1 class=\"title\" id=\"ncc_id_0\"><a href=\"smil_0.smil#smil_id_0\">Nur eins</a></h1>", one);
         Directory.Delete(dir, true);
     }
 

@@ -18,9 +18,9 @@ public class IxdaVioTests
 {
     internal const string book = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n"
         + "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.1 plus MathML 2.0//EN\" \"mathml2.dtd\">\n"
-        + "<html><head><meta name=\"dc:Title\" content=\"Mein Buch\"/><meta name=\"dc:creator\" content=\"Erika\"/></head>"
+        + "<html><head><meta name=\"dc:Title\" content=\"Mein Buch\"/><meta name=\"dc:creator\" content=\"Erika\"/><meta name=\"ncc:tocItems\" content=\"9\"/></head>"
         + "<body><p>Vorwort.</p><h1>Erstes Kapitel</h1><p>Der <em>erste</em> Absatz.</p><p>Ein zweiter.</p>"
-        + "<h2>Ein Abschnitt</h2><p>Ein letzter Satz.</p></body></html>";
+        + "<h2></h2><h2>Ein Abschnitt</h2><p>Ein letzter Satz.</p></body></html>";
 
     internal static string temp_dir()
     {
@@ -45,18 +45,19 @@ public class IxdaVioTests
         string dir = temp_dir();
         File.WriteAllText(dir + "/buch.xml", book);
         string cwd = Directory.GetCurrentDirectory();
-        new Konvert(new[] { "a,b," + dir + "/buch.xml" }).start_Konvert();
+        Directory.SetCurrentDirectory(dir);
+        new Konvert(new[] { "a,b,buch.xml" }).start_Konvert();
         Directory.SetCurrentDirectory(cwd);
 
         string output = dir + "/buch/";
-        Assert.Equal(new[] { "master.smil", "mathml2.dtd", "ncc.html", "smil_1.smil", "smil_1.wav", "smil_2.smil", "smil_2.wav" }, file_names(output));
+        Assert.Equal(new[] { "master.smil", "mathml2.dtd", "ncc.html", "smil_1.smil", "smil_1.wav", "smil_2.smil", "smil_2.wav", "smil_3.smil", "smil_3.wav" }, file_names(output));
         string ncc = File.ReadAllText(output + "ncc.html");
         string master = File.ReadAllText(output + "master.smil");
-        string[] headings = { "<h1 class=\"title\" id=\"ncc_id_1\">", "<h2 id=\"ncc_id_2\">" };
-        string[] titles = { "Erstes Kapitel", "Ein Abschnitt" };
-        int[] phrases = { 3, 2 };
+        string[] headings = { "<h1 class=\"title\" id=\"ncc_id_1\">", "<h2 id=\"ncc_id_2\">", "<h2 id=\"ncc_id_3\">" };
+        string[] titles = { "Erstes Kapitel", " . ", "Ein Abschnitt" };
+        int[] phrases = { 3, 0, 2 };
         double total = 0;
-        for (int n = 1; n <= 2; n++)
+        for (int n = 1; n <= 3; n++)
         {
             string smil = File.ReadAllText(output + "smil_" + n + ".smil");
             double dur = number(Regex.Match(smil, "dur=\"([0-9.]+)s\"").Groups[1].Value);
@@ -76,9 +77,35 @@ public class IxdaVioTests
             total += dur;
         }
         Assert.Contains("<meta name=\"dc:creator\" content=\"Erika\"/>", ncc);
-        Assert.Contains("<meta name=\"ncc:tocItems\" content=\"2\"/>", ncc);
+        Assert.Single(Regex.Matches(ncc, "ncc:tocItems", RegexOptions.IgnoreCase));
+        Assert.Contains("<meta name=\"ncc:tocItems\" content=\"3\"/>", ncc);
         Assert.Contains("<meta name=\"ncc:totalTime\" content=\"" + TimeSpan.FromSeconds((int)total) + "\"", ncc);
         Assert.Contains("<meta name=\"dc:title\" content=\"Mein Buch\"/>", master);
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void DaisyGenerator_links_each_heading_to_the_phrase_that_speaks_it()
+    {
+        string dir = temp_dir() + "/";
+        ArrayList events = new ArrayList();
+        foreach (string text in new[] { "#", "", "Eins", "", "Ein Absatz.", "#", "", "Zwei" })
+        {
+            events.Add(new DaisyEvent { type = text == "#" ? DaisyEvent.Event_Types.n_h1 : text == "" ? DaisyEvent.Event_Types.n_smil_phrase : DaisyEvent.Event_Types.n_text, h_num = 1, text = text });
+        }
+        SpeakVoice.Init();
+        ixdavio::IxdaVio.DaisyGenerator generator = new ixdavio::IxdaVio.DaisyGenerator();
+        generator.create_smils(events, dir);
+        Assert.True(generator.create_ncc(events, dir + "ncc.html"));
+        Assert.True(generator.create_mastersmil(events, dir + "master.smil"));
+
+        // A heading's phrase is the first of its smil.
+        MatchCollection links = Regex.Matches(File.ReadAllText(dir + "ncc.html") + File.ReadAllText(dir + "master.smil"), "(smil_[12]).smil#(phrase_[0-9]+)");
+        Assert.Equal(4, links.Count);
+        foreach (Match link in links)
+        {
+            Assert.Equal(link.Groups[2].Value, Regex.Match(File.ReadAllText(dir + link.Groups[1].Value + ".smil"), "<par endsync=\"last\" id=\"(phrase_[0-9]+)\">").Groups[1].Value);
+        }
         Directory.Delete(dir, true);
     }
 
@@ -179,9 +206,9 @@ public class IxdaVioTests
     {
         string dir = temp_dir();
         run_IxdaVio(dir, 0x800, 1, "a,b,");
-        Assert.Equal(new[] { "master.smil", "mathml2.dtd", "ncc.html", "smil_1.mp3", "smil_1.smil", "smil_2.mp3", "smil_2.smil" }, file_names(dir + "/buch"));
-        string smil = File.ReadAllText(dir + "/buch/smil_2.smil");
-        Assert.Equal(2, Regex.Matches(smil, "<audio src=\"smil_2.mp3\"").Count);
+        Assert.Equal(new[] { "master.smil", "mathml2.dtd", "ncc.html", "smil_1.mp3", "smil_1.smil", "smil_2.mp3", "smil_2.smil", "smil_3.mp3", "smil_3.smil" }, file_names(dir + "/buch"));
+        string smil = File.ReadAllText(dir + "/buch/smil_3.smil");
+        Assert.Equal(2, Regex.Matches(smil, "<audio src=\"smil_3.mp3\"").Count);
         Assert.DoesNotContain(".wav", smil);
         Directory.Delete(dir, true);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.Text;
 
 namespace DaisyGenerator
@@ -58,7 +59,8 @@ namespace DaisyGenerator
             get_file_paths(ref dir_name, ref path, ref new_path, ref lines);
 
             // ############### Globale Metainformationen auslesen ###############
-            daisy_title = lines[2];
+            // Titles are escaped where they are read, so & < > and quotes stay text in the XML files.
+            daisy_title = SecurityElement.Escape(lines[2]);
 
             // x runs two behind the line index, so x % 3 == 0 && x > 0 picks indexes 5, 8, 11 and
             // so on, the audio path of each block; lines[x + 1] is then that block's title line.
@@ -71,11 +73,13 @@ namespace DaisyGenerator
 
                 if (x % 3 == 0 && x > 0)
                 {
+                    String source = s;
                     System.Console.WriteLine(get_path(s));
 
                     if (get_path(s).Equals(@".") || get_path(s).Equals(@".\") || get_path(s).Equals(@" .\") || get_path(s).Equals(@"  .\") || get_path(s).Equals(@"   .\"))
                     {
                         System.IO.File.Copy(path + get_file_name(s), new_path + get_file_name(s), true);
+                        source = path + get_file_name(s);
                     }
                     else
                     {
@@ -83,10 +87,10 @@ namespace DaisyGenerator
                     }
 
                     // Unless the block's title line is the marker "$MP3 - File$", the listed
-                    // source file is deleted after copying.
+                    // source file is deleted after copying, a relative one in the source folder.
                     if (!lines[x + 1].Equals("$MP3 - File$"))
                     {
-                        System.IO.File.Delete(s);
+                        System.IO.File.Delete(source);
                     }
                 }
             }
@@ -99,7 +103,7 @@ namespace DaisyGenerator
                 // track and returns it plus the track length, e.g. tracks of 10.5 and 20.25 s end
                 // at 30.75. ncc.html and master.smil need the final total, so they are written
                 // afterwards.
-                daisy_length = create_smil_file(new_path, i, get_file_name(lines[i * 3 + 5]), daisy_length, daisy_title, lines[i * 3 + 4]);
+                daisy_length = create_smil_file(new_path, i, get_file_name(lines[i * 3 + 5]), daisy_length, daisy_title, SecurityElement.Escape(lines[i * 3 + 4]));
             }
 
             // ############### ncc.html-Datei erstellen ###############
@@ -152,26 +156,20 @@ namespace DaisyGenerator
             // ##### Erstellung des Bodys #####
             tw.WriteLine("\t<body>");
 
-            if (mp3_num == 1)
-            {
-                tw.WriteLine("\t\t<h1 class=\"title\" id=\"ncc_id\"><a href=\"smil_.smil#smil_id\">TMspekDocuPC_MP3</a></h1>");
-            }
-
             for (int i = 0; i < mp3_num; i++)
             {
                 String current_title;
                 String current_path;
                 String current_h_num;
 
-                current_title = mp3_paths[i * 3 + 4];
+                current_title = SecurityElement.Escape(mp3_paths[i * 3 + 4]);
                 current_path = mp3_paths[i * 3 + 5];
                 // The heading level is inserted verbatim into <hN>, so the first line of each
                 // block must be a valid level digit.
                 current_h_num = mp3_paths[i * 3 + 3];
 
-                // Only the first heading gets class="title", and only when there is more than one
-                // track.
-                if (i == 0 && mp3_num > 1)
+                // Only the first heading gets class="title".
+                if (i == 0)
                 {
                     // Either marker title falls back to the audio file name. ncc_id_i here and
                     // smil_id_i in smil_i.smil point at each other, so both naming schemes must
@@ -314,7 +312,7 @@ namespace DaisyGenerator
                 String current_path;
                 String current_h_num;
 
-                current_title = mp3_paths[i * 3 + 4];
+                current_title = SecurityElement.Escape(mp3_paths[i * 3 + 4]);
                 current_path = mp3_paths[i * 3 + 5];
                 current_h_num = mp3_paths[i * 3 + 3];
 

@@ -50,7 +50,7 @@ namespace DaisyGenerator
 
             duration = (current - this.minutes) / 60;
             current = (int)duration;
-            this.hours = current % 60;
+            this.hours = current;
         }
 
         /// <summary>

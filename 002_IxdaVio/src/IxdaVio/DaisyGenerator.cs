@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Security;
 using DaisyGenerator;
 
 namespace IxdaVio
@@ -72,6 +73,11 @@ namespace IxdaVio
 					case DaisyEvent.Event_Types.n_h1: i++;
 						smil_num++;
 						h_num = d_event.h_num + "";
+						if (i + 1 >= daisyEvents.Count)
+						{
+							tw.Close();
+							return false;
+						}
 						d_event =  (DaisyEvent)daisyEvents[i];
 						i++;
 						if (d_event.type == DaisyEvent.Event_Types.n_smil_phrase)
@@ -81,6 +87,7 @@ namespace IxdaVio
 						}
 						else
 						{
+							tw.Close();
 							return false;
 						}
 						if (d_event.type == DaisyEvent.Event_Types.n_text)
@@ -89,13 +96,16 @@ namespace IxdaVio
 						}
 						else
 						{
+							tw.Close();
 							return false;
 						}
 						smil_id = "smil_" + smil_num;
 						smil_file = smil_id + ".smil";
-						phraseID = "phrase_"+ phrase_num;
+						// The heading's own marker is counted already, and create_smils numbers
+						// phrases from 0.
+						phraseID = "phrase_"+ (phrase_num - 1);
 						tw.WriteLine("\t<h" + h_num + " id=\"" + smil_id + "\">");
-						tw.WriteLine("\t\t<a href=\"" + smil_file + "#" + phraseID + "\">" + d_event.text + "</a>");
+						tw.WriteLine("\t\t<a href=\"" + smil_file + "#" + phraseID + "\">" + SecurityElement.Escape(d_event.text) + "</a>");
 						tw.WriteLine("\t</h"+ h_num + ">");
 						break;
 
@@ -134,6 +144,11 @@ namespace IxdaVio
 					case DaisyEvent.Event_Types.n_h1: i++;
 						smil_num++;
 						h_num = d_event.h_num + "";
+						if (i + 1 >= daisyEvents.Count)
+						{
+							tw.Close();
+							return false;
+						}
 						d_event =  (DaisyEvent)daisyEvents[i];
 						i++;
 						if (d_event.type == DaisyEvent.Event_Types.n_smil_phrase)
@@ -143,6 +158,7 @@ namespace IxdaVio
 						}
 						else
 						{
+							tw.Close();
 							return false;
 						}
 						if (d_event.type == DaisyEvent.Event_Types.n_text)
@@ -151,12 +167,13 @@ namespace IxdaVio
 						}
 						else
 						{
+							tw.Close();
 							return false;
 						}
 						smil_id = "smil_" + smil_num;
 						smil_file = smil_id + ".smil";
-						phraseID = "phrase_" + phrase_num;
-						tw.WriteLine("\t\t<ref title=\"" + d_event.text + "\" src=\"" + smil_file + "#" + phraseID + "\" id=\"" + smil_id + "\"/>");
+						phraseID = "phrase_" + (phrase_num - 1);
+						tw.WriteLine("\t\t<ref title=\"" + SecurityElement.Escape(d_event.text) + "\" src=\"" + smil_file + "#" + phraseID + "\" id=\"" + smil_id + "\"/>");
 						break;
 
 					case DaisyEvent.Event_Types.n_smil_phrase: phrase_num++;
@@ -179,7 +196,7 @@ namespace IxdaVio
 		public bool create_smils(ArrayList daisyEvents, string dir)
 		{
 			// Each n_h1 event starts a new playback file and section recording. Phrase events
-			// before the first heading have no open writer.
+			// before the first heading have no open writer, so their text waits for the first one.
 			var_to_null();
 			TextWriter tw = null;
 			for(int i = 0; i < daisyEvents.Count; i++)
@@ -190,7 +207,7 @@ namespace IxdaVio
 					case DaisyEvent.Event_Types.n_h1:  
 						// A heading closes the previous section, so text still waiting is spoken
 						// first and lands in that section's playback file and recording.
-						if (text != "")
+						if (text != "" && tw != null)
 						{
 							wav_num_end = phrase_num;
 							phraseID = "phrase_" + phrase_num;
@@ -229,7 +246,7 @@ namespace IxdaVio
 						break;
 
 					case DaisyEvent.Event_Types.n_smil_phrase: 	
-						if (text != "")
+						if (text != "" && tw != null)
 						{
 							audio_id = "audio_" + i;
 							wav_num_end = phrase_num;
@@ -251,7 +268,7 @@ namespace IxdaVio
 			}
 			// The last section has no following heading, so its pending text and closing tags are
 			// written here.
-			if (text != "")
+			if (text != "" && tw != null)
 			{
 				audio_id = "audio_" + (daisyEvents.Count-1);
 				wav_num_end = phrase_num;

@@ -75,7 +75,8 @@ namespace IxdaVio
             ArrayList ev = null;
             ArrayList daisyEvents = null;
             FileStream file;
-            file = new FileStream(input_dir, FileMode.Open);
+            // The full path, since a relative input_dir named the old current folder.
+            file = new FileStream(fi.FullName, FileMode.Open);
             SaxParser daisySaxParser = new SaxParser(file);
 
             DaisyAutomat da = new DaisyAutomat(ev);

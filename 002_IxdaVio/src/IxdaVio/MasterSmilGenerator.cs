@@ -57,6 +57,11 @@ namespace IxdaVio
                     {
                         headline = ((DaisyEvent)daisyEvents[i + 2]).text;
                     }
+                    else
+                    {
+                        // A heading without text speaks no phrase, so its marker is skipped.
+                        i++;
+                    }
                     this.output += "\t\t<ref title=\"" + SecurityElement.Escape(headline) + "\" src=\"smil_" + smil_num + ".smil#phrase_" + phrase_num + "\" id=\"smil_" + smil_num + "\"/>\r\n";
                 }
                 else if (d_event.type == DaisyEvent.Event_Types.n_smil_phrase)

@@ -88,7 +88,7 @@ namespace IxdaVio
                     i++;
                     // One smil file per heading, so smil_num matches SmilGenerator's smil_N
                     // numbering. The heading and its phrase marker each advance phrase_num, just
-                    // as they do there.
+                    // as they do there; a marker whose heading has no text is taken back below.
                     smil_num++;
                     phrase_num++;
                     h_num = "" + d_event.h_num;
@@ -101,11 +101,16 @@ namespace IxdaVio
                     if (d_event.type == DaisyEvent.Event_Types.n_smil_phrase)
                     {
                         phrase_num++;
-                        d_event = (DaisyEvent)daisyEvents[i];
+                        // A marker that ends the list is taken as a heading without text.
+                        if (i < daisyEvents.Count)
+                        {
+                            d_event = (DaisyEvent)daisyEvents[i];
+                        }
                     }
                     else
                     {
                         //fehler
+                        tw.Close();
                         return false;
                     }
 
@@ -127,6 +132,12 @@ namespace IxdaVio
                     // For the first heading phrase_num is 2 at this point, giving "phrase_1". That
                     // is the par id SmilGenerator writes as phrase_num + 1 with phrase_num 0.
                     phraseID = "phrase_" + (phrase_num - 1);
+                    // A heading without text speaks no phrase in SmilGenerator, so its marker is not
+                    // counted.
+                    if (d_event.type != DaisyEvent.Event_Types.n_text)
+                    {
+                        phrase_num--;
+                    }
 
 
                     // Only the first heading is marked as the book title.
@@ -172,9 +183,10 @@ namespace IxdaVio
             DaisyEvent event2 = new DaisyEvent();
 
             DateTime aktuelles_Datum = System.DateTime.Today;
-            // Defaults first. Meta pairs in the document override them by lower-cased name. A
-            // Hashtable has no defined enumeration order, so the order of the meta lines can vary.
-            Hashtable ht = new Hashtable();
+            // Defaults first. Meta pairs in the document override them by name, whatever its case;
+            // a name not among them is added lower-cased. A Hashtable has no defined enumeration
+            // order, so the order of the meta lines can vary.
+            Hashtable ht = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
             this.output += "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n";
             this.output += "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" ";
@@ -199,6 +211,7 @@ namespace IxdaVio
             ht.Add("ncc:pageSpecial", "0");
             ht.Add("ncc:maxPageNormal", "0");
             ht.Add("ncc:multimediaType", "audioNCC");
+            ht.Add("ncc:tocItems", smil_Num);
 
             int i = 0;
             for (i = 0; i < daisyEvents.Count; i++) 

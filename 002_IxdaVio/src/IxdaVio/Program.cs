@@ -13,6 +13,11 @@ namespace IxdaVio
         [STAThread]
         static void Main(string[] args)
         {
+            if (args.Length < 1)
+            {
+                System.Console.WriteLine("Sie haben keinen Parameter übergeben");
+                return;
+            }
 
             // Conversion starts at once on its own thread. args[0] is a comma-separated list. With
             // exactly two parts a form is shown, and the conversion thread is aborted once the

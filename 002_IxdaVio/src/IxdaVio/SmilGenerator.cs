@@ -118,7 +118,8 @@ namespace IxdaVio
                         this.output += "\t</seq>\r\n</body>\r\n</smil>\r\n";
                         
 
-                        // Audio is joined only if at least one phrase was recorded for this smil.
+                        // Audio is joined from this smil's phrases; a smil without one gets an empty
+                        // recording.
                         if (wav_num_start <= wav_num_end)
                         {
                             concat_wav_files(wav_num_start, wav_num_end, dir, audio_file);
@@ -166,6 +167,7 @@ namespace IxdaVio
                     smil_time = 0;
                     smil_num++;
                     wav_num_start = phrase_num;
+                    wav_num_end = phrase_num;
                     ncc_id = "ncc_id_" + smil_num;
                     smil_id = "smil_" + smil_num;
                     smil_file = smil_id + ".smil";
@@ -432,6 +434,7 @@ namespace IxdaVio
             RegistryKey rk = Registry.LocalMachine;
             rk = rk.OpenSubKey(@"SOFTWARE\MIBEBEX-GMBH\IxmeNia32");
             int val = (int)rk.GetValue("ValOptions");
+            rk.Close();
             val = val >> 11;
 
             if ((val % 2) == 0)
