@@ -35,9 +35,7 @@ namespace DaisyGenerator
 
             IWMPMedia mediainfo = player.newMedia(mp3_path);
 
-            string duration = mediainfo.durationString;
-            double duration2 = mediainfo.duration;
-            return duration2;
+            return mediainfo.duration;
         }
 
         private void InitializeComponent()

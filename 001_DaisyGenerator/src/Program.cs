@@ -49,7 +49,7 @@ namespace DaisyGenerator
 
 
             // ##### Einlesen der Parameterliste #####
-            lines = System.IO.File.ReadAllLines(@mp3_list, System.Text.Encoding.Default);
+            lines = System.IO.File.ReadAllLines(mp3_list, System.Text.Encoding.Default);
 
 
             // ############### Deklaration von Variablen ###############
@@ -338,12 +338,10 @@ namespace DaisyGenerator
         // ##### Erstellt aus einem Pfad (Verzeichnispfad und genutzte Datei) einen Verzeichnisnamen
         private static String get_dir_name(string first_file)
         {
-            string current = first_file;
-            string[] wordArray = current.Split(new Char[1] { '\\' });
+            string[] wordArray = first_file.Split(new Char[1] { '\\' });
             int words = wordArray.GetLength(0);
             string dir_name = wordArray[words - 1];
-            string dir_name2 = dir_name.Substring(0, dir_name.Length - 8);
-            return dir_name2;
+            return dir_name.Substring(0, dir_name.Length - 8);
         }
 
         // ##### Gibt den Pfad einer Datei zurück

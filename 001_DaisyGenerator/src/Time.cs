@@ -65,7 +65,7 @@ namespace DaisyGenerator
 
             duration = (current - this.milli_seconds) / 1000;
             current = (int)duration;
-            this.seconds2 = (current);
+            this.seconds2 = current;
         }
     }
 }

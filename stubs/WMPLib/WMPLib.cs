@@ -19,27 +19,23 @@ namespace WMPLib
         private class Media : IWMPMedia
         {
             public double duration { get; private set; }
-            public string durationString { get; private set; }
 
             public Media(string url)
             {
                 using (TagLib.File file = TagLib.File.Create(url))
                 {
-                    TimeSpan length = file.Properties.Duration;
-                    duration = length.TotalSeconds;
-                    durationString = string.Format("{0:D2}:{1:D2}", (int)length.TotalMinutes, length.Seconds);
+                    duration = file.Properties.Duration.TotalSeconds;
                 }
             }
         }
     }
 
     /// <summary>
-    /// A media item: its length in seconds and as text (mm:ss).
+    /// A media item: its length in seconds.
     /// </summary>
     public interface IWMPMedia
     {
         double duration { get; }
-        string durationString { get; }
     }
 }
 

@@ -30,7 +30,7 @@ namespace IxdaVio
 		#endregion
 
 		/// <summary>
-		/// Method for setting seme value to null
+		/// Method for setting some values to null
 		/// </summary> 
 		public bool var_to_null()
 		{
@@ -248,7 +248,6 @@ namespace IxdaVio
 					case DaisyEvent.Event_Types.n_smil_phrase: 	
 						if (text != "" && tw != null)
 						{
-							audio_id = "audio_" + i;
 							wav_num_end = phrase_num;
 							audio_id = "audio_" + phrase_num;
 							phraseID = "phrase_" + phrase_num;
@@ -311,7 +310,6 @@ namespace IxdaVio
 			WaveStream.WaveStreamReader wsr = new WaveStream.WaveStreamReader(phrase_file); // create wav file object for phrase
 			double length = wsr.getLength(); // get phrase length
 			wsr.CloseWaveFile();
-			wsr = null;
 
 			// Clips follow one another on one timeline. For example, phrases of 1.5 s and 2.25 s
 			// give the second clip 1.500 to 3.750.
@@ -332,7 +330,6 @@ namespace IxdaVio
 				+ "s\" id=\"" + audio_id + "\"/>");	
 			tw.WriteLine("\t\t\t</seq>");
 			tw.WriteLine("\t\t</par>");
-			text = "";
 		}
 		
 		/// <summary>
@@ -363,7 +360,6 @@ namespace IxdaVio
 					file = dir_path + j + ".wav";
 					File.Delete(file);
 			}
-			text += "test";
 		}
 
 		#region Creating headers for .smil-file, ncc.html and master.smil

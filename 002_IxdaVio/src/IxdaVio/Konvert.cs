@@ -37,7 +37,7 @@ namespace IxdaVio
             split_paths[0] = ',';
             // args[0] is a comma-separated list. The input file is the third part if there are
             // three, otherwise the second.
-            args = ((string)args[0]).Split(split_paths);
+            args = args[0].Split(split_paths);
             string input_dir = "";
 
             if (args.Length == 3)

@@ -179,8 +179,8 @@ namespace IxdaVio
         /// </summary>
         public void create_ncc_header(int smil_Num, Time daisy_time, ArrayList daisyEvents)
         {
-            DaisyEvent event1 = new DaisyEvent();
-            DaisyEvent event2 = new DaisyEvent();
+            DaisyEvent event1;
+            DaisyEvent event2;
 
             DateTime aktuelles_Datum = System.DateTime.Today;
             // Defaults first. Meta pairs in the document override them by name, whatever its case;

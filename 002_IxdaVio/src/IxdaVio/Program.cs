@@ -27,7 +27,7 @@ namespace IxdaVio
             convert_thread.Start();
             char[] split_paths = new char[1];
             split_paths[0] = ',';
-            args = ((string)args[0]).Split(split_paths);
+            args = args[0].Split(split_paths);
             if (args.Length == 2)
             {
                 Application.EnableVisualStyles();

@@ -131,7 +131,6 @@ namespace IxdaVio
                         double smil_audio_time = wsr.getLength();
 
                         wsr.CloseWaveFile();
-                        wsr = null;
 
                         if (create_MP3())
                         {
@@ -184,7 +183,6 @@ namespace IxdaVio
                 {
                     if (text != " . " && text != "")
                     {
-                        audio_id = "audio_" + count;
                         wav_num_end = phrase_num;
 
                         audio_id = "audio_" + phrase_num;
@@ -238,7 +236,6 @@ namespace IxdaVio
                 double smil_audio_time = wsr.getLength();
 
                 wsr.CloseWaveFile();
-                wsr = null;
 
 
                 if (create_MP3())
@@ -328,8 +325,6 @@ namespace IxdaVio
             double time = wsr.getLength();
             wsr.CloseWaveFile();
 
-            wsr = null;
-
             // Clip times add up within the smil. With phrases of 2.0 s and 3.5 s, the clips are
             // 0.000–2.000 s and 2.000–5.500 s.
             double phrase_start = smil_time;
@@ -358,9 +353,6 @@ namespace IxdaVio
                     + string.Format("{0:D1}", t2.seconds2) + "." + string.Format("{0:D3}", t2.milli_seconds2) + "s\" id=\"kphrase_"
                      + (phrase_num + 1) + "\"/>\r\n";
             }
-
-            text = "";
-
         }
 
 
