@@ -14,12 +14,12 @@ namespace DaisyGenerator
 
         public Time() { }
 
-        public Time(Double mp3_size)
+        public Time(Double duration)
         {
             // Order matters: setSecondsTimefromDouble subtracts milli_seconds, which only this
             // call sets.
-            this.setTimefromDouble(mp3_size);
-            this.setSecondsTimefromDouble(mp3_size);
+            this.setTimefromDouble(duration);
+            this.setSecondsTimefromDouble(duration);
         }
 
         public Time(int milli_seconds, int seconds, int minutes, int hours)

@@ -55,11 +55,11 @@ namespace IxdaVio
 		/// Method for creating and filling ncc.html 
 		/// </summary>
 		/// <param name="daisyEvents">Array with all DaisyEvents starting with n</param>
-		/// <param name="file_dir">Path to where to save the ncc.html</param>
-		public bool create_ncc(ArrayList daisyEvents, string file_dir)
+		/// <param name="file_path">Path to where to save the ncc.html</param>
+		public bool create_ncc(ArrayList daisyEvents, string file_path)
 		{
 			var_to_null();
-			TextWriter tw = new StreamWriter(file_dir);
+			TextWriter tw = new StreamWriter(file_path);
 			create_ncc_header(tw);
 			// Sections are numbered from 1, so the first heading links to smil_1.smil.
 			for(int i = 0; i < daisyEvents.Count; i++)
@@ -127,11 +127,11 @@ namespace IxdaVio
 		/// Method for creating and filling masterssmil.smil
 		/// </summary>
 		/// <param name="daisyEvents">Array with all DaisyEvents starting with n</param>
-		/// <param name="file_dir">Path to where to save the masterssmil.smil</param>
-		public bool create_mastersmil(ArrayList daisyEvents, string file_dir)
+		/// <param name="file_path">Path to where to save the masterssmil.smil</param>
+		public bool create_mastersmil(ArrayList daisyEvents, string file_path)
 		{
 			var_to_null();
-			TextWriter tw = new StreamWriter(file_dir);
+			TextWriter tw = new StreamWriter(file_path);
 			create_master_header(tw);
 			
 			for(int i = 0; i < daisyEvents.Count; i++)

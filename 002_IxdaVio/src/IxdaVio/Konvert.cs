@@ -38,18 +38,18 @@ namespace IxdaVio
             // args[0] is a comma-separated list. The input file is the third part if there are
             // three, otherwise the second.
             args = args[0].Split(split_paths);
-            string input_dir = "";
+            string input_file = "";
 
             if (args.Length == 3)
             {
-                input_dir = args[2];
+                input_file = args[2];
             }
             else
             {
-                input_dir = args[1];
+                input_file = args[1];
             }
 
-            FileInfo fi = new FileInfo(input_dir);
+            FileInfo fi = new FileInfo(input_file);
 
             int extlen = fi.Extension.Length;
             int fullen = fi.Name.Length;
@@ -75,7 +75,7 @@ namespace IxdaVio
             ArrayList ev = null;
             ArrayList daisyEvents = null;
             FileStream file;
-            // The full path, since a relative input_dir named the old current folder.
+            // The full path, since a relative input_file named the old current folder.
             file = new FileStream(fi.FullName, FileMode.Open);
             SaxParser daisySaxParser = new SaxParser(file);
 

@@ -26,10 +26,10 @@ namespace IxdaVio
         /// Erstelle aus den Daisyevents die master.smil
         /// </summary>
         /// <param name="daisyEvents">Ereignisse</param>
-        /// <param name="file_dir">Pfad der master.smil</param>
+        /// <param name="file_path">Pfad der master.smil</param>
         /// <param name="time">Gesamtzeit</param>
         /// <returns>ok oder nicht ok</returns>
-        public bool create_mastersmil(ArrayList daisyEvents, string file_dir, double time)
+        public bool create_mastersmil(ArrayList daisyEvents, string file_path, double time)
         {
             smil_num = 0;
             phrase_num = 0;
@@ -72,7 +72,7 @@ namespace IxdaVio
             this.output += "\t</body>\r\n";
             this.output += "</smil>\r\n";
 
-            TextWriter tw = new StreamWriter(file_dir);
+            TextWriter tw = new StreamWriter(file_path);
             tw.Write(output);
             tw.Close();
             output = "";

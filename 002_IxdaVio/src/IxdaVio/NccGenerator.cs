@@ -61,16 +61,16 @@ namespace IxdaVio
         /// Erstelle aus den Daisyevents die ncc.html
         /// </summary>
         /// <param name="daisyEvents">Ereignisse</param>
-        /// <param name="file_dir">Pfad der ncc.html</param>
+        /// <param name="file_path">Pfad der ncc.html</param>
         /// <param name="smil_Num">Anzahl der smil-Dateien</param>
         /// <param name="time">Gesamtzeit</param>
         /// <returns>ok oder nicht ok</returns>
-        public bool create_ncc(ArrayList daisyEvents, string file_dir, int smil_Num, double time)
+        public bool create_ncc(ArrayList daisyEvents, string file_path, int smil_Num, double time)
         {
             // Counters must start at zero each run or the smil and phrase numbers drift from those
             // in the smil files.
             var_to_null();
-            TextWriter tw = new StreamWriter(file_dir);
+            TextWriter tw = new StreamWriter(file_path);
             Time daisy_time = new Time(time);
             // The header is appended to output first and the headings after it; the whole document
             // is written only once, at the end.
@@ -179,8 +179,8 @@ namespace IxdaVio
         /// </summary>
         public void create_ncc_header(int smil_Num, Time daisy_time, ArrayList daisyEvents)
         {
-            DaisyEvent event1;
-            DaisyEvent event2;
+            DaisyEvent name_event;
+            DaisyEvent content_event;
 
             DateTime aktuelles_Datum = System.DateTime.Today;
             // Defaults first. Meta pairs in the document override them by name, whatever its case;
@@ -216,30 +216,30 @@ namespace IxdaVio
             int i = 0;
             for (i = 0; i < daisyEvents.Count; i++) 
             {
-                event1 = (DaisyEvent)daisyEvents[i];
+                name_event = (DaisyEvent)daisyEvents[i];
 
                 // Lower-cased once so the comparisons below ignore case.
-                if( event1.attr_name != null)
-                    event1.attr_name = event1.attr_name.ToLower();
+                if( name_event.attr_name != null)
+                    name_event.attr_name = name_event.attr_name.ToLower();
                 // Metadata comes as a name event directly followed by its content event; i++
                 // consumes the content event.
-                if (event1.type == DaisyEvent.Event_Types.meta_attr || event1.attr_name == "name")
+                if (name_event.type == DaisyEvent.Event_Types.meta_attr || name_event.attr_name == "name")
                 {
                     //prüfe nach "content"
                     i++;
-                    event2 = (DaisyEvent)daisyEvents[i];
-                    event2.attr_name = event2.attr_name.ToLower();
-                    if (event2.type == DaisyEvent.Event_Types.meta_attr || event2.attr_name == "content")
+                    content_event = (DaisyEvent)daisyEvents[i];
+                    content_event.attr_name = content_event.attr_name.ToLower();
+                    if (content_event.type == DaisyEvent.Event_Types.meta_attr || content_event.attr_name == "content")
                     {
                         //Alle Hashtable Werte werden Kleingeschrieben
-                        event1.attr_value = event1.attr_value.ToLower();
-                        if (ht.ContainsKey(event1.attr_value))
+                        name_event.attr_value = name_event.attr_value.ToLower();
+                        if (ht.ContainsKey(name_event.attr_value))
                         {
-                            ht[event1.attr_value] = event2.attr_value;
+                            ht[name_event.attr_value] = content_event.attr_value;
                         }
                         else
                         {
-                            ht.Add(event1.attr_value, event2.attr_value);
+                            ht.Add(name_event.attr_value, content_event.attr_value);
                         }
                     }
                 }

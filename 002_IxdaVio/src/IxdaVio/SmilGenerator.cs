@@ -332,8 +332,8 @@ namespace IxdaVio
             smil_time = smil_time + time;
 
 
-            Time t = new Time(phrase_start);
-            Time t2 = new Time(phrase_end);
+            Time ct_start = new Time(phrase_start);
+            Time ct_end = new Time(phrase_end);
 
             //smil_phrase_audio
             if (create_MP3())
@@ -342,15 +342,15 @@ namespace IxdaVio
                 // In MP3 mode the clip points to the .mp3 name, because the WAV is converted and
                 // deleted when the smil closes.
                 this.output += "\t\t\t\t<audio src=\"" + audio_file.Remove(audio_file.Length - 4) + ".mp3\" clip-begin=\"npt="
-                     + string.Format("{0:D1}", t.seconds2) + "." + string.Format("{0:D3}", t.milli_seconds2) + "s\" clip-end=\"npt="
-                    + string.Format("{0:D1}", t2.seconds2) + "." + string.Format("{0:D3}", t2.milli_seconds2) + "s\" id=\"kphrase_"
+                     + string.Format("{0:D1}", ct_start.seconds2) + "." + string.Format("{0:D3}", ct_start.milli_seconds2) + "s\" clip-end=\"npt="
+                    + string.Format("{0:D1}", ct_end.seconds2) + "." + string.Format("{0:D3}", ct_end.milli_seconds2) + "s\" id=\"kphrase_"
                      + (phrase_num + 1) + "\"/>\r\n";
             }
             else
             {
                 this.output += "\t\t\t\t<audio src=\"" + audio_file + "\" clip-begin=\"npt="
-                     + string.Format("{0:D1}", t.seconds2) + "." + string.Format("{0:D3}", t.milli_seconds2) + "s\" clip-end=\"npt="
-                    + string.Format("{0:D1}", t2.seconds2) + "." + string.Format("{0:D3}", t2.milli_seconds2) + "s\" id=\"kphrase_"
+                     + string.Format("{0:D1}", ct_start.seconds2) + "." + string.Format("{0:D3}", ct_start.milli_seconds2) + "s\" clip-end=\"npt="
+                    + string.Format("{0:D1}", ct_end.seconds2) + "." + string.Format("{0:D3}", ct_end.milli_seconds2) + "s\" id=\"kphrase_"
                      + (phrase_num + 1) + "\"/>\r\n";
             }
         }
