@@ -78,8 +78,8 @@ namespace DaisyGenerator
 
                     if (get_path(s).Equals(@".") || get_path(s).Equals(@".\") || get_path(s).Equals(@" .\") || get_path(s).Equals(@"  .\") || get_path(s).Equals(@"   .\"))
                     {
-                        System.IO.File.Copy(path + get_file_name(s), new_path + get_file_name(s), true);
                         source = path + get_file_name(s);
+                        System.IO.File.Copy(source, new_path + get_file_name(s), true);
                     }
                     else
                     {
